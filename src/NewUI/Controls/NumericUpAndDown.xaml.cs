@@ -49,7 +49,7 @@ namespace NewUI.Controls
 
         /// <summary> AutomationIdTextValue Dependency Property </summary>
         public static readonly DependencyProperty AutomationIdTextValueProperty = DependencyProperty
-            .Register("AutomationIdTextValue", typeof(string), typeof(TextBox),
+            .Register("AutomationIdTextValue", typeof(string), typeof(NumericUpAndDown),
                 new FrameworkPropertyMetadata(string.Empty));
 
         private const string PartValueTextBox = "PART_ValueTextBox";

@@ -182,6 +182,9 @@ namespace NewUI.Controls
                     PresetControlItem item2 = item as PresetControlItem;
                     m_presetComboBox.Items.Add(new ComboBoxItem() { Content = item2.Text, IsSelected = item2.IsSelected });
                 }
+
+                OnPresetList(this, new DependencyPropertyChangedEventArgs(PresetListProperty, null, PresetList));
+                OnSelected(this, new DependencyPropertyChangedEventArgs(SelectedProperty, null, Selected));
             }
             if(m_saveButton != null)
             {
@@ -258,6 +261,7 @@ namespace NewUI.Controls
             if (control.m_presetComboBox != null && value != null)
             {
                 control.m_presetSelected = value;
+                control.m_presetComboBox.Text = value;
             }
         }
         

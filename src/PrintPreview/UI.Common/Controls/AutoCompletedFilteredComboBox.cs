@@ -67,7 +67,7 @@ namespace NewUI.Controls
         /// Defines the <see cref="AllowUserTypedValue" /> dependency property.
         /// </summary>
         public static readonly DependencyProperty AllowUserTypedValueProperty = DependencyProperty.Register(
-            "AllowUserTypedValueProperty",
+            "AllowUserTypedValue",
             typeof(bool),
             typeof(AutoCompletedFilteredComboBox),
             new PropertyMetadata(false));

@@ -47,6 +47,7 @@ namespace NewUI.Controls.ConceptPreview
 
         public ConceptPreviewControl()
         {
+            DefaultStyleKey = typeof(ConceptPreviewControl);
         }
 
         #endregion
@@ -494,6 +495,10 @@ namespace NewUI.Controls.ConceptPreview
             if (IsConceptPreviewRotated)
             {
                 RenderTransform = new RotateTransform(180d, ActualWidth / 2d, ActualHeight / 2d);
+            }
+            else
+            {
+                RenderTransform = Transform.Identity;
             }
         }
 

@@ -14,6 +14,7 @@ namespace NewUI.Controls.ConceptPreview
 
         public ConceptPreviewGraph()
         {
+            DefaultStyleKey = typeof(ConceptPreviewGraph);
         }
 
         public ENewUIOutputColor OutputColor

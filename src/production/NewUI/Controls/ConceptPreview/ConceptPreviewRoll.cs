@@ -18,6 +18,7 @@ namespace NewUI.Controls.ConceptPreview
 
         public ConceptPreviewRoll()
         {
+            DefaultStyleKey = typeof(ConceptPreviewRoll);
         }
 
         public double RollWidth
@@ -56,6 +57,7 @@ namespace NewUI.Controls.ConceptPreview
 
         private void MoveToVisualState()
         {
+            VisualStateManager.GoToState(this, BluePrintPaper ? "BluePrintPaper" : "PlainPaper", false);
         }
     }
 }

@@ -170,6 +170,7 @@ namespace NewUI.Controls
         {
             RaiseSearchActivatedEvent();
             m_searchPanel.IsSelected = true;
+            m_searchCombo.ApplyTemplate();
 
             if (m_searchCombo.EditableTextBox != null)
             {
