@@ -63,6 +63,11 @@ namespace NewUI.Controls
         private void OnClickLinkButton(object sender, RoutedEventArgs e)
         {
             Hyperlink_RequestNavigate_with_parameter(UrlString);
+
+            if (ClickCommand != null && ClickCommand.CanExecute(null))
+            {
+                ClickCommand.Execute(null);
+            }
         }
 
         /// <summary>
