@@ -133,7 +133,7 @@ namespace NewUI.Controls
                 {
                     SelectedItem = Items[SelectedIndex];
                 }
-                else
+                else if (Items.Count > 1)
                 {
                     SelectedItem = Items[1];
                 }

@@ -64,7 +64,8 @@ namespace NewUI.Controls
             TextPasswordProperty = DependencyProperty.Register(
                                             "TextPassword",
                                             typeof(string),
-                                            typeof(PasswordTextBox));
+                                            typeof(PasswordTextBox),
+                                            new PropertyMetadata(string.Empty));
 
             IsNumericProperty = DependencyProperty.Register(
                                             "IsNumeric",

@@ -153,11 +153,13 @@ namespace NewUI.Controls
 								{
 									if (EditableTextBox.Text.Length > 0 && m_previousFilter.Length > 0)
 									{
+										var text = EditableTextBox.Text;
 										SelectedIndex = -1;
-										EditableTextBox.Text = m_previousFilter.Remove(m_previousFilter.Length - 1);
+										EditableTextBox.Text = text;
 									}
 								}
 
+								m_currentFilter = Text;
 								RefreshFilter();
 								IsDropDownOpen = true;
 								EditableTextBox.SelectionStart = int.MaxValue;
@@ -236,12 +238,12 @@ namespace NewUI.Controls
 				return false;
 			}
 
-			if (Text.Length == 0)
+			if (m_currentFilter.Length == 0)
 			{
 				return true;
 			}
 
-			return value.ToString().ToLower(CultureInfo.CurrentCulture).Contains(Text.ToLower(CultureInfo.CurrentCulture));
+			return value.ToString().ToLower(CultureInfo.CurrentCulture).Contains(m_currentFilter.ToLower(CultureInfo.CurrentCulture));
 		}
 	}
 }

@@ -286,6 +286,8 @@ namespace NewUI.Controls
             {
                 m_valueTextBox.Text = Value.ToString(CultureInfo.InvariantCulture);
             }
+
+            base.OnValueChanged(oldValue, newValue);
         }
 
         /// <summary>
@@ -321,7 +323,7 @@ namespace NewUI.Controls
         /// <param name="e">Information about what dependency property changed and how.</param>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.Property.Name == "NotEnabledTooltip")
+            if (e.Property.Name == "NotEnabledTooltip" || (e.Property.Name == "IsEnabled" && m_toolTipInitialized))
             {
                 SetTooltip();
             }

@@ -9,11 +9,24 @@ namespace NewUI.Controls
         public static readonly DependencyProperty TextProperty = DependencyProperty.Register("Text", typeof(string), typeof(PresetControlItem), new PropertyMetadata(null, OnSetText));
         public static readonly DependencyProperty IsSelectedProperty = DependencyProperty.Register("IsSelected", typeof(bool), typeof(PresetControlItem), new PropertyMetadata(false, OnSetIsSelected));
 
-        public string ID { get; set; }
+        // SetCurrentValue: the callbacks below set these properties again, and must not replace a binding.
+        public string ID
+        {
+            get { return (string)GetValue(IDProperty); }
+            set { SetCurrentValue(IDProperty, value); }
+        }
 
-        public string Text { get; set; }
+        public string Text
+        {
+            get { return (string)GetValue(TextProperty); }
+            set { SetCurrentValue(TextProperty, value); }
+        }
 
-        public bool IsSelected { get; set; }
+        public bool IsSelected
+        {
+            get { return (bool)GetValue(IsSelectedProperty); }
+            set { SetCurrentValue(IsSelectedProperty, value); }
+        }
 
         private static void OnSetID(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

@@ -71,7 +71,7 @@ namespace NewUI.Controls
                 }
                 if (Inlines.Count == 0)
                 {
-                    Text = text;
+                    SetCurrentValue(TextProperty, text);
                 }
             }
         }

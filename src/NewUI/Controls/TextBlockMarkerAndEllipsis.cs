@@ -73,7 +73,7 @@ namespace NewUI.Controls
                     Text = ToolTip.ToString(); // Utilize the information from the tooltip in case they have changed it before modifying the text.
                 }
                 this.ChangeStringWithEllipsis();
-                this.ellipsedTested = true;
+                this.ellipsedTested = !string.IsNullOrEmpty(Text);
             }
 
             if(!string.IsNullOrEmpty(Text) && Text.Contains(Ellipsis))
@@ -160,7 +160,7 @@ namespace NewUI.Controls
                 }
                 if (Inlines.Count == 0)
                 {
-                    Text = cuttedText;
+                    SetCurrentValue(TextProperty, cuttedText);
                 }
             }
         }

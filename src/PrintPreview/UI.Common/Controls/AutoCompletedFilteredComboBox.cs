@@ -370,7 +370,7 @@ namespace NewUI.Controls
                 }
             }
 
-            if (m_originalItemsSource == null)
+            if (!(newValue is List<NoResultsItem>))
             {
                 m_originalItemsSource = newValue;
             }
@@ -635,7 +635,7 @@ namespace NewUI.Controls
 
                 if (!ElementsEnabled)
                 {
-                    ItemsSource = m_originalItemsSource;
+                    SetCurrentValue(ItemsSourceProperty, m_originalItemsSource);
                     ElementsEnabled = true;
                 }
 
@@ -644,7 +644,7 @@ namespace NewUI.Controls
 
                 if (itemsView.IsEmpty && NoResultsString.Length != 0)
                 {
-                    ItemsSource = DefaultDictionary;
+                    SetCurrentValue(ItemsSourceProperty, DefaultDictionary);
                     ICollectionView availableItems = CollectionViewSource.GetDefaultView(ItemsSource);
                     ElementsEnabled = false;
                     availableItems.Refresh();

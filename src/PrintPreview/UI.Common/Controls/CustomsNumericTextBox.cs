@@ -87,10 +87,11 @@ namespace NewUI.Controls
                 return;
             }
 
-            if (valueTextBox.Text == DefaultText)
+            if (valueTextBox.Text == DefaultText || valueTextBox.Text.Length == 0)
             {
                 IsCustomPageSizeEmpty = true;
                 CustomValue = 0.0;
+                valueTextBox.Text = DefaultText;
                 return;
             }
 

@@ -88,7 +88,7 @@ namespace NewUI.Controls.ConceptPreview
 
         public static readonly DependencyProperty IsAnyOrRollInputProperty =
             DependencyProperty.Register("IsAnyOrRollInput", typeof(bool), typeof(ConceptPreviewControl),
-                new PropertyMetadata(false, OnCutterOnChanged));
+                new PropertyMetadata(false, OnIsAnyOrRollInputChanged));
 
         public static readonly DependencyProperty IsConceptPreviewRotatedProperty =
             DependencyProperty.Register("IsConceptPreviewRotated", typeof(bool), typeof(ConceptPreviewControl),
@@ -269,6 +269,17 @@ namespace NewUI.Controls.ConceptPreview
             ((ConceptPreviewControl)dependencyObject).UpdateCutterVisibility();
         }
 
+        private static void OnIsAnyOrRollInputChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
+        {
+            var control = (ConceptPreviewControl)dependencyObject;
+            control.UpdateCutterVisibility();
+            control.UpdateVerticalCutterVisibility();
+            control.UpdateIsLongPlot();
+            control.PositionElementsInCanvas();
+            control.UpdateClippingLinesPosition();
+            control.UpdateMarginsLayout();
+        }
+
         private static void OnVerticalCutterOnChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
             ((ConceptPreviewControl)dependencyObject).UpdateVerticalCutterVisibility();
@@ -276,7 +287,11 @@ namespace NewUI.Controls.ConceptPreview
 
         private static void OnRollWidthChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            ((ConceptPreviewControl)dependencyObject).UpdateCompleteConceptPreviewRollWidth();
+            var control = (ConceptPreviewControl)dependencyObject;
+            control.UpdateCompleteConceptPreviewRollWidth();
+            control.UpdateVerticalCutterWidth();
+            control.UpdateClippingLinesPosition();
+            control.UpdateMarginsLayout();
         }
 
         private static void OnCompleteConceptPreviewRollWidthChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
@@ -308,7 +323,9 @@ namespace NewUI.Controls.ConceptPreview
 
         private static void OnFinalPageWidthChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
         {
-            ((ConceptPreviewControl)dependencyObject).UpdateVerticalCutterWidth();
+            var control = (ConceptPreviewControl)dependencyObject;
+            control.UpdateVerticalCutterWidth();
+            control.UpdateMarginsLayout();
         }
 
         private static void OnIsLeftLineEnabledChanged(DependencyObject dependencyObject, DependencyPropertyChangedEventArgs e)
