@@ -593,9 +593,9 @@ namespace NewUI.Controls
 
         private bool IsValidString(string str)
         {
-            Regex aplhaNumeric = new Regex("^[0-9a-zA-Z]$");
+            Regex alphaNumeric = new Regex("^[0-9a-zA-Z]$");
             Regex numeric = new Regex("^[0-9]$");
-            return IsNumeric ? numeric.IsMatch(str) : aplhaNumeric.IsMatch(str);
+            return IsNumeric ? numeric.IsMatch(str) : alphaNumeric.IsMatch(str);
         }
 
         private void OnTextBoxClick(object sender, MouseEventArgs e)

@@ -50,12 +50,12 @@ namespace NewUI.Controls
 
         private void HandleLostFocus(Object sender, RoutedEventArgs e)
         {
-            TextBox tempox = sender as TextBox;
-            if (tempox != null)
+            TextBox textBox = sender as TextBox;
+            if (textBox != null)
             {
-                while (tempox.Text.EndsWith(".") || tempox.Text.EndsWith(" "))
+                while (textBox.Text.EndsWith(".") || textBox.Text.EndsWith(" "))
                 {
-                    tempox.Text = tempox.Text.Substring(0, tempox.Text.Length - 1);
+                    textBox.Text = textBox.Text.Substring(0, textBox.Text.Length - 1);
                 }
             }
         }

@@ -179,14 +179,14 @@ namespace NewUI.Controls
 
                 if (Keyboard.IsKeyDown(Key.Up))
                 {
-                    MIncrementButtonOnClick(null, null);
+                    IncrementButtonOnClick(null, null);
                     args.Handled = true;
                     return;
                 }
 
                 if (Keyboard.IsKeyDown(Key.Down))
                 {
-                    MDecrementButtonOnClick(null, null);
+                    DecrementButtonOnClick(null, null);
                     args.Handled = true;
                     return;
                 }
@@ -257,12 +257,12 @@ namespace NewUI.Controls
 
             if (m_incrementButton != null)
             {
-                m_incrementButton.Click += MIncrementButtonOnClick;
+                m_incrementButton.Click += IncrementButtonOnClick;
             }
 
             if (m_decrementButton != null)
             {
-                m_decrementButton.Click += MDecrementButtonOnClick;
+                m_decrementButton.Click += DecrementButtonOnClick;
             }
 
             if (m_valueTextBox != null)
@@ -366,11 +366,11 @@ namespace NewUI.Controls
                 var minimumValueTooltip = string.Empty;
                 var maximumValueTooltip = string.Empty;
 
-                var initialToolTip = (ToolTip as ToolTip)?.Content;
+                var initialToolTipContent = (ToolTip as ToolTip)?.Content;
 
-                if (initialToolTip != null)
+                if (initialToolTipContent != null)
                 {
-                    initialTooltip = initialToolTip + ". ";
+                    initialTooltip = initialToolTipContent + ". ";
                 }
 
                 var minimumValueNum = string.Format(m_currentCulture, "{0:0.##}", Minimum);
@@ -403,12 +403,12 @@ namespace NewUI.Controls
             }
         }
 
-        private void MDecrementButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
+        private void DecrementButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
             SetValueSafety(Value - SmallChange);
         }
 
-        private void MIncrementButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
+        private void IncrementButtonOnClick(object sender, RoutedEventArgs routedEventArgs)
         {
             SetValueSafety(Value + SmallChange);
         }

@@ -176,11 +176,11 @@ namespace NewUI.Controls
 
             if (m_presetComboBox != null)
             {
-                m_presetComboBox.SelectionChanged += M_presetComboBox_SelectionChanged;
+                m_presetComboBox.SelectionChanged += PresetComboBox_SelectionChanged;
                 foreach (var item in Items)
                 {
-                    PresetControlItem item2 = item as PresetControlItem;
-                    m_presetComboBox.Items.Add(new ComboBoxItem() { Content = item2.Text, IsSelected = item2.IsSelected });
+                    PresetControlItem presetItem = item as PresetControlItem;
+                    m_presetComboBox.Items.Add(new ComboBoxItem() { Content = presetItem.Text, IsSelected = presetItem.IsSelected });
                 }
 
                 OnPresetList(this, new DependencyPropertyChangedEventArgs(PresetListProperty, null, PresetList));
@@ -286,7 +286,7 @@ namespace NewUI.Controls
                 ResetCommand.Execute(null);
             }
         }
-        private void M_presetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
+        private void PresetComboBox_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             if (OnSelectCommand != null && OnSelectCommand.CanExecute(null))
             {

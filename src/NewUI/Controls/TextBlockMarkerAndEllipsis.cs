@@ -173,16 +173,16 @@ namespace NewUI.Controls
             {
                 string originalString = Text;
                 ToolTip = originalString;
-                int nmCharButtonEllipse = originalString.Length;
+                int nmCharWithoutEllipsis = originalString.Length;
                 int tries = 0;
                 SizeF size_of_string = CalculateStringSizeInPixels(originalString);
                 while (size_of_string.Width > VisualSizeInPixels - BoldSpace)
                 {
                     if (tries > 0)
                     {
-                        nmCharButtonEllipse = nmCharButtonEllipse - 2;
+                        nmCharWithoutEllipsis = nmCharWithoutEllipsis - 2;
                     }
-                    string newstr = originalString.Substring(0, nmCharButtonEllipse / 2) + Ellipsis + originalString.Substring(originalString.Length - nmCharButtonEllipse / 2);
+                    string newstr = originalString.Substring(0, nmCharWithoutEllipsis / 2) + Ellipsis + originalString.Substring(originalString.Length - nmCharWithoutEllipsis / 2);
                     Text = newstr;
                     size_of_string = CalculateStringSizeInPixels(newstr); 
                     tries++;

@@ -41,7 +41,7 @@ namespace NewUI.Controls
         /// <summary>
         /// Executes the ChangeList command when the enabled state changes.
         /// </summary>
-        private void ChangeEnabledEvent(object sender, DependencyPropertyChangedEventArgs routedEventArgs)
+        private void ChangeEnabledEvent(object sender, DependencyPropertyChangedEventArgs e)
         {
             if (ChangeList != null && ChangeList.CanExecute(null))
             {

@@ -23,9 +23,9 @@ namespace NewUI.Controls
             );
 
         /// <summary>
-        /// URLDependencyProperty
+        /// UrlString
         /// </summary>
-        private static readonly DependencyProperty UrlDependencyPropertyProperty =
+        private static readonly DependencyProperty UrlStringProperty =
             DependencyProperty.RegisterAttached
             (
                 nameof(UrlString),
@@ -56,8 +56,8 @@ namespace NewUI.Controls
         /// </summary>
         public string UrlString
         {
-            get => (string)GetValue(UrlDependencyPropertyProperty);
-            set => SetValue(UrlDependencyPropertyProperty, value);
+            get => (string)GetValue(UrlStringProperty);
+            set => SetValue(UrlStringProperty, value);
         }
 
         private void OnClickLinkButton(object sender, RoutedEventArgs e)
