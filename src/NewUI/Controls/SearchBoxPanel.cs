@@ -201,8 +201,7 @@ namespace NewUI.Controls
 
         private void RaiseSearchActivatedEvent()
         {
-            var args = new RoutedEventArgs(SearchActivatedEvent);
-            RaiseEvent(args);
+            RaiseEvent(new RoutedEventArgs(SearchActivatedEvent));
         }
 
         public static readonly DependencyProperty MinimumSearchLengthProperty =

@@ -123,7 +123,7 @@ namespace NewUI.Controls
             "MaxLength",
             typeof(int?),
             typeof(AutoCompletedFilteredComboBox),
-            new PropertyMetadata((int?)null, new PropertyChangedCallback(OnMaxLengthChanged)));
+            new PropertyMetadata(null, new PropertyChangedCallback(OnMaxLengthChanged)));
 
         /// <summary>
         /// Watermark property for this control
@@ -459,10 +459,10 @@ namespace NewUI.Controls
                                 ICollectionView availableItems = CollectionViewSource.GetDefaultView(ItemsSource);
                                 availableItems.Refresh();
 
-                                AutoCompletedFilteredComboBox filter = availableItems.Filter.Target as AutoCompletedFilteredComboBox;
-                                if (filter?.Items.Count == 1)
+                                AutoCompletedFilteredComboBox filteringComboBox = availableItems.Filter.Target as AutoCompletedFilteredComboBox;
+                                if (filteringComboBox?.Items.Count == 1)
                                 {
-                                    this.SelectedItem = filter.Items[0];
+                                    this.SelectedItem = filteringComboBox.Items[0];
                                 }
                             }
                         }
@@ -538,11 +538,9 @@ namespace NewUI.Controls
                     {
                         bool selectedItemIsContentControl = false;
 
-                        ComboBoxItem comboBoxItem = null;
-                        ComboBoxItem o = item as ComboBoxItem;
-                        if (o != null)
+                        ComboBoxItem comboBoxItem = item as ComboBoxItem;
+                        if (comboBoxItem != null)
                         {
-                            comboBoxItem = o;
                             selectedItemIsContentControl = true;
                         }
 
@@ -557,8 +555,8 @@ namespace NewUI.Controls
                                 itemLength -= 2;
                             }
 
-                            string str1 = selectedItemIsContentControl ? comboBoxItem.Content.ToString() : item.ToString();
-                            string text = string.Format(CultureInfo.CurrentCulture, str1.Substring(0, itemLength / 2) + Ellipsis + item.ToString().Substring(item.ToString().Length - itemLength / 2), new object[0]);
+                            string itemText = selectedItemIsContentControl ? comboBoxItem.Content.ToString() : item.ToString();
+                            string text = string.Format(CultureInfo.CurrentCulture, itemText.Substring(0, itemLength / 2) + Ellipsis + item.ToString().Substring(item.ToString().Length - itemLength / 2), new object[0]);
                             m_textWithEllipsis = text;
                             sizeText = CalculateStringSizeInPixels(text);
                             ellipsisAdded++;
