@@ -60,8 +60,8 @@ namespace NewUI.Controls
         public override void OnApplyTemplate()
         {
             base.OnApplyTemplate();
-            m_addButtonButton = GetTemplateChild(AddButtonTemplateName) as Button;
-            if (m_addButtonButton == null)
+            m_addButton = GetTemplateChild(AddButtonTemplateName) as Button;
+            if (m_addButton == null)
             {
                 throw new NullReferenceException("Template parts are not defined.");
             }
@@ -81,7 +81,7 @@ namespace NewUI.Controls
                 return;
             }
 
-            if (!(m_addButtonButton.IsVisible && m_addButtonButton.IsEnabled))
+            if (!(m_addButton.IsVisible && m_addButton.IsEnabled))
             {
                 base.OnPreviewKeyDown(e);
                 return;
@@ -99,25 +99,25 @@ namespace NewUI.Controls
 
             if (e.Key == Key.Down)
             {   
-                if (m_addButtonButton.IsFocused)
+                if (m_addButton.IsFocused)
                 {
-                    m_addButtonButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
+                    m_addButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Next));
                 }
                 else if (m_lastItem != null && m_lastItem.IsFocused)
                 {
-                    m_addButtonButton.Focus();
+                    m_addButton.Focus();
                     e.Handled = true;
                 }
             }
             else if (e.Key == Key.Up)
             {
-                if (m_addButtonButton.IsFocused)
+                if (m_addButton.IsFocused)
                 {
-                    m_addButtonButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
+                    m_addButton.MoveFocus(new TraversalRequest(FocusNavigationDirection.Previous));
                 }
                 else if (m_firstItem != null && m_firstItem.IsFocused)
                 {
-                    m_addButtonButton.Focus();
+                    m_addButton.Focus();
                     e.Handled = true;
                 }
             }
@@ -148,7 +148,7 @@ namespace NewUI.Controls
 
         private const string AddButtonTemplateName = "PART_AddButton";
 
-        private Button m_addButtonButton;
+        private Button m_addButton;
 
         // First and last items are used for keyboard navigation purposes
         private UIElement m_firstItem;     

@@ -103,13 +103,13 @@ namespace NewUI.Controls
 				var checkedButton = GroupButtons.FirstOrDefault(b => b.IsChecked == true);
 				if (checkedButton != null)
 				{
-					var indexChekedButton = GroupButtons.IndexOf(checkedButton);
+					var indexCheckedButton = GroupButtons.IndexOf(checkedButton);
 
 					//второй вариант с Reverse() из-за того, что выбранный элемент находился выше несмещенного
 					//соответсвенно при считывании одного и того же первого элемента, второй вариант прыгал на первый элемент, а не второй относительно результата первого варианта
 					foreach (var button in e.Key == Key.Down
-						? GroupButtons.Where(c => GroupButtons.IndexOf(c) > indexChekedButton)
-						: GroupButtons.Where(c => GroupButtons.IndexOf(c) < indexChekedButton)
+						? GroupButtons.Where(c => GroupButtons.IndexOf(c) > indexCheckedButton)
+						: GroupButtons.Where(c => GroupButtons.IndexOf(c) < indexCheckedButton)
 						.Reverse())
 					{
 						if (button.IsChecked != true)
@@ -181,7 +181,7 @@ namespace NewUI.Controls
 			if (level < 1) level = 1;
 			if (maxLevel < 1) maxLevel = 1;
 
-			var resultRadionButtons = new List<ArrowSelectedRadioButton>();
+			var resultRadioButtons = new List<ArrowSelectedRadioButton>();
 			var count = VisualTreeHelper.GetChildrenCount(parent);
 
 			for (var i = 0; i < count; ++i)
@@ -192,17 +192,17 @@ namespace NewUI.Controls
 					var rb = VisualTreeHelper.GetChild(parent, i) as ArrowSelectedRadioButton;
 					if (rb != null)
 					{
-						resultRadionButtons.Add(rb);
+						resultRadioButtons.Add(rb);
 					}
 				}
 				else
 				{
-					resultRadionButtons.AddRange(
+					resultRadioButtons.AddRange(
 						GetChildrenRadioButtons(VisualTreeHelper.GetChild(parent, i), level + 1, maxLevel));
 				}
 			}
 
-			return resultRadionButtons;
+			return resultRadioButtons;
 		}
 	}
 }

@@ -461,7 +461,7 @@ namespace NewUI.Controls
 
         private static bool IsTextLeftOfCurrentCursor(int cursorPosition)
         {
-            return cursorPosition == 0 ? false : true;
+            return cursorPosition != 0;
         }
 
         private string GetToolTipString()
