@@ -104,7 +104,6 @@ namespace NewUI.Controls
         /// Constructor
         /// </summary>
         public PasswordTextBox()
-            : base()
         {
             DefaultStyleKey = typeof(PasswordTextBox);
             m_text = string.Empty;

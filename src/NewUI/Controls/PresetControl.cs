@@ -207,12 +207,7 @@ namespace NewUI.Controls
         {
             PresetControl control = d as PresetControl;
             bool? value = e.NewValue as bool?;
-            if (value != null && value == true)
-            {
-                control.m_isModified = (bool)value;
-            }
-            else
-                control.m_isModified = false;
+            control.m_isModified = value == true;
         }
         private static void OnSaveButtonEnabled(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {

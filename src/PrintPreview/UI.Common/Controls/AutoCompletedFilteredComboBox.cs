@@ -123,7 +123,7 @@ namespace NewUI.Controls
             "MaxLength",
             typeof(int?),
             typeof(AutoCompletedFilteredComboBox),
-            new PropertyMetadata(null, new PropertyChangedCallback(OnMaxLengthChanged)));
+            new PropertyMetadata(null, OnMaxLengthChanged));
 
         /// <summary>
         /// Watermark property for this control
@@ -536,13 +536,8 @@ namespace NewUI.Controls
 
                     foreach (var item in e.AddedItems)
                     {
-                        bool selectedItemIsContentControl = false;
-
                         ComboBoxItem comboBoxItem = item as ComboBoxItem;
-                        if (comboBoxItem != null)
-                        {
-                            selectedItemIsContentControl = true;
-                        }
+                        bool selectedItemIsContentControl = comboBoxItem != null;
 
                         int itemLength = selectedItemIsContentControl ? comboBoxItem.Content.ToString().Length : item.ToString().Length;
                         int ellipsisAdded = 0;

@@ -15,7 +15,7 @@ namespace NewUI.Controls
         /// </summary>
         public ListViewRightButtonControl()
         {
-            PreviewMouseRightButtonDown += new MouseButtonEventHandler(ListViewCustom_PreviewMouseRightButtonDown);
+            PreviewMouseRightButtonDown += ListViewRightButtonControl_PreviewMouseRightButtonDown;
         }
 
         /// <summary>
@@ -24,7 +24,7 @@ namespace NewUI.Controls
         /// </summary>
         /// <param name="sender">Object sending the event.</param>
         /// <param name="e">Event information.</param>
-        private void ListViewCustom_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
+        private void ListViewRightButtonControl_PreviewMouseRightButtonDown(object sender, MouseButtonEventArgs e)
         {
             // The event does nothing on this custom list so we mark it as handled.
             e.Handled = true;
