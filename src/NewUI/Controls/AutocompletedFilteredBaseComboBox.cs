@@ -39,8 +39,8 @@ namespace NewUI.Controls
 		/// <value>
 		/// Номер отсчета при котором начинается фильтрация.
 		/// </value>
-		[System.ComponentModel.Description("Length of the search string that triggers filtering.")]
-		[System.ComponentModel.Category("Filtered ComboBox")]
+		[Description("Length of the search string that triggers filtering.")]
+		[Category("Filtered ComboBox")]
 		[DefaultValue(1)]
 		public int MinimumSearchLength
 		{

@@ -137,7 +137,7 @@ namespace NewUI.Controls
         /// <summary>
         ///     Initialize tooltip on loaded event.
         /// </summary>
-        /// <param name="sender">Object that launchs the event.</param>
+        /// <param name="sender">Object that launches the event.</param>
         /// <param name="e">Event Arguments.</param>
         public void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -211,7 +211,7 @@ namespace NewUI.Controls
                         }
 
                         if ((isSeparator && m_isDecimalPreviouslyPressed) ||
-                            ((!(IsTextLeftOfCurrentCursor(cursorPosition))) && isSeparator))
+                            (!IsTextLeftOfCurrentCursor(cursorPosition) && isSeparator))
                         {
                             /*
                              * Ignoring behavior if insertion point is on the leftmost and separator_key is the first

@@ -232,7 +232,7 @@ namespace NewUI.Controls
         /// <summary>
         ///     Initializes the tooltip on loaded event.
         /// </summary>
-        /// <param name="sender">Object that launchs the event.</param>
+        /// <param name="sender">Object that launches the event.</param>
         /// <param name="e">Event Arguments.</param>
         public void OnLoaded(object sender, RoutedEventArgs e)
         {
@@ -245,7 +245,7 @@ namespace NewUI.Controls
 
         /// <summary>
         ///     Called when the ApplyTemplate() method is called.
-        ///     Finds an instantiated visual tree for a control designed with a template and attaches event handelers.
+        ///     Finds an instantiated visual tree for a control designed with a template and attaches event handlers.
         /// </summary>
         public override void OnApplyTemplate()
         {
@@ -363,7 +363,6 @@ namespace NewUI.Controls
             else
             {
                 var initialTooltip = string.Empty;
-                var minimumValueTooltip = string.Empty;
                 var maximumValueTooltip = string.Empty;
 
                 var initialToolTipContent = (ToolTip as ToolTip)?.Content;
@@ -374,7 +373,7 @@ namespace NewUI.Controls
                 }
 
                 var minimumValueNum = string.Format(m_currentCulture, "{0:0.##}", Minimum);
-                minimumValueTooltip = MinimumValueString + " " + minimumValueNum + ".";
+                var minimumValueTooltip = MinimumValueString + " " + minimumValueNum + ".";
 
                 if (Maximum > Minimum)
                 {
