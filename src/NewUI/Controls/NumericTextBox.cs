@@ -385,9 +385,7 @@ namespace NewUI.Controls
                 // If we change format parameters, we should change tooltip as well.
                 if (e.Property.Equals(MaximumProperty) || e.Property.Equals(MinimumProperty))
                 {
-                    double value;
-
-                    if (double.TryParse(Text.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out value))
+                    if (double.TryParse(Text.Replace(',', '.'), NumberStyles.AllowDecimalPoint, CultureInfo.InvariantCulture, out _))
                     {
                         FormatText(this);
                     }

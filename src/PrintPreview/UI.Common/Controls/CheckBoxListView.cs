@@ -1,7 +1,6 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Controls;
-using System.Linq;
 
 namespace NewUI.Controls
 {
@@ -54,7 +53,7 @@ namespace NewUI.Controls
             base.OnRender(drawingContext);
         }
 
-        private bool m_elementNotEnabled = false;
+        private bool m_elementNotEnabled;
 
         /// <summary>
         /// Called when from the ListView changes, preventing the case of all elements being deselected
@@ -75,7 +74,7 @@ namespace NewUI.Controls
                 }
                 else
                 {
-                    if (m_elementNotEnabled == true)
+                    if (m_elementNotEnabled)
                     {
                         notSelectableItem.IsEnabled = true;
                         m_elementNotEnabled = false;

@@ -1,5 +1,3 @@
-using System;
-using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 
