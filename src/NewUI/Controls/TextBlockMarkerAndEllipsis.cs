@@ -87,7 +87,7 @@ namespace NewUI.Controls
         }
         /// <summary>
         /// Search in Text and in tooltip for textToMark and make it in bold.
-        /// Case the text has just been cutted add a bold ellipse where it was cuted.
+        /// Case the text has just been cut add a bold ellipse where it was cut.
         /// </summary>
         private void MarkEllipsisText()
         {
@@ -132,7 +132,7 @@ namespace NewUI.Controls
                             Run unselectedEllipse = new Run(cuttedText.Substring(cuttedPositionFirstOccurence, Ellipsis.Length));
                             this.Inlines.Add(unselectedEllipse);
                         }
-                        // Statements for the second part of the cuted text.
+                        // Statements for the second part of the cut text.
                         if (fullPositionFirstOccurence + TextToMark.Length < fullPositionLastOccurence)
                         {
                             Run lastPart = new Run(cuttedText.Substring(cuttedPositionEndOfEllipsis));

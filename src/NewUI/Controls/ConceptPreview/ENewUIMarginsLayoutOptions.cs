@@ -5,7 +5,7 @@ namespace NewUI.Controls.ConceptPreview
 {
         /// <summary>
         ///     Glossary definitions of various options that are available
-        ///     for controllling margin look and feel.
+        ///     for controlling margin look and feel.
         /// </summary>
         public enum ENewUIMarginsLayoutOptions
         {

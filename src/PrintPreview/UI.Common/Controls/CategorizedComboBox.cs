@@ -3,7 +3,7 @@ using System.Windows.Controls;
 namespace NewUI.Controls
 {
     /// <summary>
-    /// Should act as a ComboBox with seperator line and IsEnabled property in items.
+    /// Should act as a ComboBox with separator line and IsEnabled property in items.
     /// </summary>
     public class CategorizedComboBox : ComboBox
     {
