@@ -19,7 +19,7 @@ namespace NewUI.Controls
 		private List<ArrowSelectedRadioButton> m_group;
 		/// <summary>
 		/// коллекции всех кнопок в группе.
-		/// Если при вызове будет null - проводиться поиск всех кнопок радиобоксов по родительским элементам (пока не найдено по крайней мере две кнопки)
+		/// Если при вызове будет null - проводится поиск всех кнопок радиобоксов по родительским элементам (пока не найдено по крайней мере две кнопки)
 		/// </summary>
 		public List<ArrowSelectedRadioButton> GroupButtons
 		{
@@ -105,7 +105,7 @@ namespace NewUI.Controls
 					var indexCheckedButton = GroupButtons.IndexOf(checkedButton);
 
 					//второй вариант с Reverse() из-за того, что выбранный элемент находился выше несмещенного
-					//соответсвенно при считывании одного и того же первого элемента, второй вариант прыгал на первый элемент, а не второй относительно результата первого варианта
+					//соответственно при считывании одного и того же первого элемента, второй вариант прыгал на первый элемент, а не второй относительно результата первого варианта
 					foreach (var button in e.Key == Key.Down
 						? GroupButtons.Where(c => GroupButtons.IndexOf(c) > indexCheckedButton)
 						: GroupButtons.Where(c => GroupButtons.IndexOf(c) < indexCheckedButton)
@@ -133,7 +133,7 @@ namespace NewUI.Controls
 		}
 
 		/// <summary>
-		/// Если у нас не задано поле группы кнопок, не заполнящается -
+		/// Если у нас не задано поле группы кнопок, не заполняется -
 		/// проводим поиск всех кнопок радиобоксов по родительским элементам (пока не найдено по крайней мере две кнопки)
 		/// </summary>
 		/// <param name="radioButton"></param>
