@@ -62,7 +62,7 @@ namespace NewUI.Controls
             new FrameworkPropertyMetadata("{0:0.##}"));
 
         /// <summary> Format number to be shown on a textbox.</summary>
-        protected const string FormatNumber = "{0:######.00}";
+        protected const string FormatNumber = "{0:#####0.00}";
 
         private const double MinimumDefaultValue = 0;
         private const double MaximumDefaultValue = 9999;
@@ -418,6 +418,7 @@ namespace NewUI.Controls
                             {
                                 textBox.Text = textBox.Text.TrimStart();
                                 textBox.CaretIndex = textChange.Offset;
+                                continue;
                             }
 
                             // Retrieving current decimal separator.

@@ -322,7 +322,7 @@ namespace NewUI.Controls
         /// <param name="e">Information about what dependency property changed and how.</param>
         protected override void OnPropertyChanged(DependencyPropertyChangedEventArgs e)
         {
-            if (e.Property.Name == "NotEnabledTooltip" || (e.Property.Name == "IsEnabled" && m_toolTipInitialized))
+            if ((e.Property.Name == "NotEnabledTooltip" || e.Property.Name == "IsEnabled") && m_toolTipInitialized)
             {
                 SetTooltip();
             }

@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
+using System.Linq;
 using System.Windows;
 using System.Windows.Automation;
 using System.Windows.Controls;
@@ -119,7 +120,7 @@ namespace NewUI.Controls
             SaveButtonEnabledProperty = DependencyProperty.Register("SaveEnabled", typeof(bool), typeof(PresetControl), new PropertyMetadata(false, OnSaveButtonEnabled));
             ResetButtonEnabledProperty = DependencyProperty.Register("ResetEnabled", typeof(bool), typeof(PresetControl), new PropertyMetadata(false, OnResetButtonEnabled));
             DeleteButtonEnabledProperty = DependencyProperty.Register("DeleteEnabled", typeof(bool), typeof(PresetControl), new PropertyMetadata(false, OnDeleteButtonEnabled));
-            PresetListProperty = DependencyProperty.Register("PresetList", typeof(ObservableCollection<object>), typeof(PresetControl), new PropertyMetadata(new ObservableCollection<object>(), OnPresetList));
+            PresetListProperty = DependencyProperty.Register("PresetList", typeof(IEnumerable<object>), typeof(PresetControl), new PropertyMetadata(null, OnPresetList));
             SelectedProperty = DependencyProperty.Register("Selected", typeof(string), typeof(PresetControl), new PropertyMetadata(null, OnSelected));
             SaveButtonNameProperty = DependencyProperty.Register("SaveButtonName", typeof(string), typeof(PresetControl), new FrameworkPropertyMetadata(string.Empty));
             ResetButtonNameProperty = DependencyProperty.Register("ResetButtonName", typeof(string), typeof(PresetControl), new FrameworkPropertyMetadata(string.Empty));
@@ -128,6 +129,11 @@ namespace NewUI.Controls
             ResetButtonTooltipProperty = DependencyProperty.Register("ResetButtonTooltip", typeof(string), typeof(PresetControl), new FrameworkPropertyMetadata(string.Empty));
             DeleteButtonTooltipProperty = DependencyProperty.Register("DeleteButtonTooltip", typeof(string), typeof(PresetControl), new FrameworkPropertyMetadata(string.Empty));
             DefaultStyleKeyProperty.OverrideMetadata(typeof(PresetControl), new FrameworkPropertyMetadata(typeof(PresetControl)));
+        }
+
+        public PresetControl()
+        {
+            SetCurrentValue(PresetListProperty, new ObservableCollection<object>());
         }
 
         private const string PartButtonSave = "PART_ButtonSave";
@@ -238,8 +244,8 @@ namespace NewUI.Controls
         private static void OnPresetList(DependencyObject d, DependencyPropertyChangedEventArgs e)
         {
             PresetControl control = d as PresetControl;
-            ObservableCollection<object> value = e.NewValue as ObservableCollection<object>;
-            if (control.m_presetComboBox != null && value != null && value.Count > 0)
+            IEnumerable<object> value = e.NewValue as IEnumerable<object>;
+            if (control.m_presetComboBox != null && value != null && value.Any())
             {
                 control.m_presetComboBox.Items.Clear();
                 foreach (var item in value)

@@ -174,14 +174,17 @@ namespace NewUI.Controls
 
             if (m_searchCombo.EditableTextBox != null)
             {
-                m_searchCombo.EditableTextBox.IsVisibleChanged += (o, args) =>
-                    {
-                        var tb = o as TextBox;
-                        if (tb != null && (bool)args.NewValue)
-                        {
-                            tb.Focus();
-                        }
-                    };
+                m_searchCombo.EditableTextBox.IsVisibleChanged -= OnEditableTextBoxIsVisibleChanged;
+                m_searchCombo.EditableTextBox.IsVisibleChanged += OnEditableTextBoxIsVisibleChanged;
+            }
+        }
+
+        private void OnEditableTextBoxIsVisibleChanged(object o, DependencyPropertyChangedEventArgs args)
+        {
+            var tb = o as TextBox;
+            if (tb != null && (bool)args.NewValue)
+            {
+                tb.Focus();
             }
         }
 
@@ -194,8 +197,13 @@ namespace NewUI.Controls
         {
             if (e != null && e.AddedItems != null && e.AddedItems.Count > 0)
             {
+                // Selecting another item raises SelectionChanged itself; an item already selected raises it here.
+                bool isAlreadySelected = Equals(SelectedItem, e.AddedItems[0]);
                 SelectedItem = e.AddedItems[0];
-                OnSelectionChanged(e);
+                if (isAlreadySelected)
+                {
+                    OnSelectionChanged(e);
+                }
             }
         }
 

@@ -1,6 +1,8 @@
+using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
+using System.Windows.Threading;
 
 namespace NewUI.Controls
 {
@@ -23,7 +25,8 @@ namespace NewUI.Controls
 
                 if (this.IsSubmenuOpen && !this.Items.IsEmpty)
                 {
-                    (this.ItemContainerGenerator.ContainerFromItem(this.Items[0]) as UIElement)?.Focus();
+                    // The submenu's items get their containers once it opens, so the focus moves after that.
+                    Dispatcher.BeginInvoke(DispatcherPriority.Input, new Action(() => (this.ItemContainerGenerator.ContainerFromItem(this.Items[0]) as UIElement)?.Focus()));
                 }
             }
             base.OnKeyDown(e);

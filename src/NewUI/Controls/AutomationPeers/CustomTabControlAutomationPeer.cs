@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Collections.Specialized;
 using System.Linq;
 using System.Windows.Automation.Peers;
 using System.Windows.Controls;
@@ -30,6 +31,7 @@ namespace NewUI.Controls.AutomationPeers
         public CustomTabControlAutomationPeer(TabControl owner) : base(owner)
         {
             m_owner = owner;
+            ((INotifyCollectionChanged)owner.Items).CollectionChanged += (s, e) => m_childrenAutomationPeers = null;
         }
 
         #endregion // Constructor

@@ -26,6 +26,9 @@ namespace NewUI.Controls
         static AutoCompletedFilteredComboBox()
         {
             DefaultStyleKeyProperty.OverrideMetadata(typeof(AutoCompletedFilteredComboBox), new FrameworkPropertyMetadata(typeof(ComboBox)));
+            ItemsSourceProperty.OverrideMetadata(typeof(AutoCompletedFilteredComboBox), new FrameworkPropertyMetadata(null, null, CoerceItemsSource));
+            // An own view would otherwise select its current item, which the default view does not.
+            IsSynchronizedWithCurrentItemProperty.OverrideMetadata(typeof(AutoCompletedFilteredComboBox), new FrameworkPropertyMetadata(false));
         }
 
         /// <summary>
@@ -551,7 +554,7 @@ namespace NewUI.Controls
                             }
 
                             string itemText = selectedItemIsContentControl ? comboBoxItem.Content.ToString() : item.ToString();
-                            string text = string.Format(CultureInfo.CurrentCulture, itemText.Substring(0, itemLength / 2) + Ellipsis + item.ToString().Substring(item.ToString().Length - itemLength / 2), new object[0]);
+                            string text = string.Format(CultureInfo.CurrentCulture, "{0}{1}{2}", itemText.Substring(0, itemLength / 2), Ellipsis, item.ToString().Substring(item.ToString().Length - itemLength / 2));
                             m_textWithEllipsis = text;
                             sizeText = CalculateStringSizeInPixels(text);
                             ellipsisAdded++;
@@ -598,15 +601,38 @@ namespace NewUI.Controls
         {
             if (obj is ComboBox control)
             {
-                control.Loaded += (s, e) =>
+                RoutedEventHandler applyMaxLength = null;
+                applyMaxLength = (s, e) =>
                 {
+                    control.Loaded -= applyMaxLength;
                     TextBox tb = (TextBox)control.Template.FindName("PART_EditableTextBox", control);
                     if (tb != null && args.NewValue != null)
                     {
                         tb.SetValue(TextBox.MaxLengthProperty, args.NewValue);
                     }
                 };
+
+                if (control.IsLoaded)
+                {
+                    applyMaxLength(control, null);
+                }
+                else
+                {
+                    control.Loaded += applyMaxLength;
+                }
             }
+        }
+
+        /// <summary>
+        /// Gives the control its own view of a list, as the default view and its filter are shared by every control bound to the list.
+        /// </summary>
+        /// <param name="obj">The combo box.</param>
+        /// <param name="value">The new ItemsSource.</param>
+        /// <returns>An own view of the list, or the value itself.</returns>
+        private static object CoerceItemsSource(DependencyObject obj, object value)
+        {
+            System.Collections.IList list = value as System.Collections.IList;
+            return list != null && !(value is List<NoResultsItem>) ? new ListCollectionView(list) : value;
         }
 
         private static SizeF CalculateStringSizeInPixels(string item)

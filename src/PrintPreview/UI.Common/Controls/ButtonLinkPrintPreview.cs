@@ -62,7 +62,10 @@ namespace NewUI.Controls
 
         private void OnClickLinkButton(object sender, RoutedEventArgs e)
         {
-            Hyperlink_RequestNavigate_with_parameter(UrlString);
+            if (!string.IsNullOrEmpty(UrlString))
+            {
+                Hyperlink_RequestNavigate_with_parameter(UrlString);
+            }
 
             if (ClickCommand != null && ClickCommand.CanExecute(null))
             {
