@@ -31,6 +31,9 @@ namespace NewUI.Controls
 		static AutoCompletedFilteredBaseComboBox()
 		{
 			DefaultStyleKeyProperty.OverrideMetadata(typeof(AutoCompletedFilteredBaseComboBox), new FrameworkPropertyMetadata(typeof(ComboBox)));
+			ItemsSourceProperty.OverrideMetadata(typeof(AutoCompletedFilteredBaseComboBox), new FrameworkPropertyMetadata(null, null, CoerceItemsSource));
+			// An own view would otherwise select its current item, which the default view does not.
+			IsSynchronizedWithCurrentItemProperty.OverrideMetadata(typeof(AutoCompletedFilteredBaseComboBox), new FrameworkPropertyMetadata(false));
 		}
 
 		/// <summary>
@@ -202,6 +205,18 @@ namespace NewUI.Controls
 			}
 
 			base.OnSelectionChanged(e);
+		}
+
+		/// <summary>
+		/// Gives the control its own view of a list, as the default view and its filter are shared by every control bound to the list.
+		/// </summary>
+		/// <param name="obj">The combo box.</param>
+		/// <param name="value">The new ItemsSource.</param>
+		/// <returns>An own view of the list, or the value itself.</returns>
+		private static object CoerceItemsSource(DependencyObject obj, object value)
+		{
+			IList list = value as IList;
+			return list != null ? new ListCollectionView(list) : value;
 		}
 
 		/// <summary>
